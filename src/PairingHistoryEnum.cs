@@ -1,0 +1,12 @@
+/*
+ * How many paired devices are remembered: none, the last one, or seven.
+ */
+namespace Bluetooth_Control_Software
+{
+    public enum PairingHistoryEnum
+    {
+		PairingHistory_ForgetDevice,
+		PairingHistory_OnlyRememberLastDevice,
+		PairingHistory_RememberLast7PairedDevices
+	}
+}

@@ -1,0 +1,11 @@
+/*
+ * Pairing either ends after a timeout or stays always on.
+ */
+namespace Bluetooth_Control_Software
+{
+    public enum PairingModeEnum
+    {
+        PairingMode_Timeout,
+        PairingMode_AlwaysOn
+    }
+}
