@@ -9,4 +9,12 @@ namespace Bluetooth_Control_Software
 		PairingHistory_OnlyRememberLastDevice,
 		PairingHistory_RememberLast7PairedDevices
 	}
+
+	/// <summary>
+	/// Holds the pairing history for MainWindow's UserDataContext.
+	/// </summary>
+	public class PairingHistoryType
+	{
+		public PairingHistoryEnum pairingHistoryEnum { get; set; }
+	}
 }

@@ -8,4 +8,12 @@ namespace Bluetooth_Control_Software
         PairingMode_Timeout,
         PairingMode_AlwaysOn
     }
+
+    /// <summary>
+    /// Holds the pairing mode for MainWindow's UserDataContext.
+    /// </summary>
+    public class PairingModeType
+    {
+        public PairingModeEnum pairingModeEnum { get; set; }
+    }
 }
