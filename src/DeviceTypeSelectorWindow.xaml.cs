@@ -49,7 +49,7 @@ namespace Bluetooth_Control_Software
 
         private void Button_TrueBlu_Click(object sender, RoutedEventArgs e)
         {
-            ((MainWindow)Application.Current.MainWindow).DEVICETYPE = MainWindow.DeviceTypeEnum.TrueBlu;
+            ((MainWindow)Application.Current.MainWindow).DEVICETYPE = MainWindow.DeviceTypeEnum.Trueblu;
             DeviceTypeSelectorWindow_OpenMainWindow();
         }
 

@@ -41,7 +41,7 @@ namespace Bluetooth_Control_Software
         {
             switch (((MainWindow)Application.Current.MainWindow).DEVICETYPE)
             {
-                case MainWindow.DeviceTypeEnum.NONE:
+                case MainWindow.DeviceTypeEnum.Unknown:
                     break;
                 case MainWindow.DeviceTypeEnum.HS_Mixer:
                 case MainWindow.DeviceTypeEnum.Trueblu:
