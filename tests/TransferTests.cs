@@ -40,6 +40,7 @@ namespace Bluetooth_Control_Software.Tests
                     XMODEM_FullDotNET x = Upload(port, "xmodem u f", file);
 
                     Assert.Equal(file.Length, x.TotalUserDataBytesSent);
+                    Assert.DoesNotContain("ERROR", ReadUntil(port, null, reply => reply.Contains("\n")));
                     Assert.Equal(config, ReadUntil(port, "bt config get", reply => reply.Length >= config.Length));
                 }
             }
