@@ -3972,6 +3972,11 @@ namespace Bluetooth_Control_Software
         /// </summary>
         private void Helper_StopWindowRefresherTimer()
         {
+            // Closing from the device selector comes before MainWindow_Opening has ever created
+            // the timer, so there is nothing to stop.
+            if (timeticker == null)
+                return;
+
             timeticker.Tick -= Helper_WindowTimerTasks;
             timeticker.Stop();
         }
