@@ -2925,6 +2925,8 @@ namespace Bluetooth_Control_Software
                 // The reply content is never checked here; only its presence decides the result.
                 if (reply.Length > 0)
                 {
+                    PrintToDeveloperWindow(serialCommand);
+                    PrintToDeveloperWindow(reply);
                     MainWindow_ProcessSerialReply(serialCommand, reply);
                     return true;
                 }
