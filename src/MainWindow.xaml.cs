@@ -838,6 +838,10 @@ namespace Bluetooth_Control_Software
 
                                         MessageBox.Show("Device is in bootloader mode. Please proceed with updating the firmware.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                                         UpdateFirmware();
+                                        // As on the button paths, a full reconnect reads the
+                                        // versions again and restarts the polling that the update
+                                        // stopped.
+                                        MainWindow_Connect_COMS();
                                     }
                                     // Resetting to 3 instead of 0 shortens the wait before the
                                     // flag is set again, to 8 more banners.
