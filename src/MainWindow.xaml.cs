@@ -2581,8 +2581,12 @@ namespace Bluetooth_Control_Software
                     }
 
 
-                    // The generator validates and writes; its return value is not used here.
-                    MainWindow_GenerateConfigFile(newFile);
+                    // The generator validates and writes. An empty result means it refused or
+                    // failed and has already shown why.
+                    if (MainWindow_GenerateConfigFile(newFile) == "")
+                    {
+                        return;
+                    }
 
                     System.Windows.MessageBox.Show("File successfully exported", "Success", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     Process.Start("explorer.exe", folderPath);
