@@ -1168,7 +1168,10 @@ namespace Bluetooth_Control_Software
 
                                                 }
                                                 else
+                                                {
+                                                    ProgressStop();
                                                     MessageBox.Show("Device connection lost, Firmware update incomplete.\n\n• Power device off\n• Wait 2 seconds\n• Power device on\n• Wait for device to start up", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                                                }
                                             }
                                             else
                                             {
@@ -1887,7 +1890,7 @@ namespace Bluetooth_Control_Software
                                                     catch { }
                                                 }
 
-                                                ProgressStop();
+                                                ProgressIndefiniteStop();
 
                                                 // errorStatus holds only the last attempt's result.
                                                 if (string.IsNullOrEmpty(errorStatus) == false || progressUpdateValue >= 100)
