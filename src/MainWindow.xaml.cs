@@ -2622,7 +2622,12 @@ namespace Bluetooth_Control_Software
                 if (result == true)
                 {
                     string filename = dlg.SafeFileName;
-                    MainWindow_GenerateConfigFile(dlg.FileName);
+                    // An empty result means the generator refused or failed and has already shown
+                    // why.
+                    if (MainWindow_GenerateConfigFile(dlg.FileName) == "")
+                    {
+                        return;
+                    }
                     System.Windows.MessageBox.Show("File successfully exported", "Success", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
                     // Cuts the file name off the full path to get the folder. Example:
                     // "C:\Cfg\bt.cfg" with SafeFileName "bt.cfg" finds it at index 7 and removes 6
