@@ -2689,8 +2689,13 @@ namespace Bluetooth_Control_Software
                     CMD_ComPort.DiscardOutBuffer();
                     CMD_ComPort.Write("bt config default" + "\r\n");
                     // ReadLine blocks up to the port's 2000 ms ReadTimeout waiting for the answer
-                    // line.
-                    if (CMD_ComPort.ReadLine().Contains("SUCCESS") == true)
+                    // line; no answer in that time counts as a failure.
+                    string reply = string.Empty;
+                    try
+                    {
+                        reply = CMD_ComPort.ReadLine();
+                    } catch (TimeoutException) { }
+                    if (reply.Contains("SUCCESS") == true)
                     {
                         // Disconnecting before the wait means the restarting device is not polled;
                         // the user connects again afterwards.
@@ -3699,14 +3704,19 @@ namespace Bluetooth_Control_Software
 
         /// <summary>
         /// Sends "bt config default" on an open port and reports the answer line. ReadLine blocks
-        /// for up to the 2000 ms read timeout.
+        /// for up to the 2000 ms read timeout; no answer in that time counts as a failure.
         /// </summary>
         private void Button_FactoryDefaultBluetoothConfig_Click(object sender, RoutedEventArgs e)
         {
             if (CMD_ComPort.IsOpen == true)
             {
                 CMD_ComPort.Write("bt config default\r\n");
-                if (CMD_ComPort.ReadLine().Contains("SUCCESS") == true)
+                string reply = string.Empty;
+                try
+                {
+                    reply = CMD_ComPort.ReadLine();
+                } catch (TimeoutException) { }
+                if (reply.Contains("SUCCESS") == true)
                     System.Windows.MessageBox.Show("Bluetooth Configuration has been defaulted.");
                 else
                     System.Windows.MessageBox.Show("Failed to default Bluetooth Configuration.");
