@@ -1085,10 +1085,8 @@ namespace Bluetooth_Control_Software
                                                 Thread.Sleep(3500);
                                                 // Up to five connection tests, 200 ms apart. Because
                                                 // of the post-decrement, success on the first test
-                                                // leaves counter at 4, and success on the fifth
-                                                // leaves it at 0. A 0 fails the check below, so only
-                                                // success within the first four tests goes on to the
-                                                // reset.
+                                                // leaves counter at 4, success on the fifth leaves it
+                                                // at 0, and five failures leave it at -1.
                                                 counter = 5;
                                                 while (counter-- > 0)
                                                 {
@@ -1097,9 +1095,9 @@ namespace Bluetooth_Control_Software
                                                         break;
                                                 }
 
-                                                // A positive counter means the device answered "ver"
-                                                // after the transfer.
-                                                if (counter > 0)
+                                                // A counter of 0 or more means the device answered
+                                                // "ver" after the transfer.
+                                                if (counter >= 0)
                                                 {
                                                     try
                                                     {
@@ -1826,8 +1824,8 @@ namespace Bluetooth_Control_Software
                                             // it waits.
                                             Helper_WaitForXSeconds(4, "Resetting device...");
                                             // Up to five tests, 200 ms apart. As in the firmware
-                                            // path, only success within the first four leaves
-                                            // retry above 0.
+                                            // path, success on any of them leaves retry at 0 or
+                                            // more, and five failures leave it at -1.
                                             retry = 5;
                                             while (retry-- > 0)
                                             {
@@ -1836,9 +1834,9 @@ namespace Bluetooth_Control_Software
                                                     break;
                                             }
 
-                                            // A positive retry means the device answered after the
-                                            // upload, so it can be told to reset.
-                                            if (retry > 0)
+                                            // A retry of 0 or more means the device answered after
+                                            // the upload, so it can be told to reset.
+                                            if (retry >= 0)
                                             {
                                                 try
                                                 {
