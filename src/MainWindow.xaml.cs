@@ -1160,8 +1160,9 @@ namespace Bluetooth_Control_Software
                                                     ProgressStop();
 
                                                     // The failure box is shown if the last reopen
-                                                    // returned an error, or if the counter reached 100.
-                                                    if (string.IsNullOrEmpty(errorStatus) == false || progressUpdateValue >= 100)
+                                                    // returned an error, or if all 100 attempts ran out,
+                                                    // which leaves the counter at 101.
+                                                    if (string.IsNullOrEmpty(errorStatus) == false || progressUpdateValue > 100)
                                                         MessageBox.Show("Firmware update incomplete.\nUnable to reset device.\n\n• Power device off\n• Wait 2 seconds\n• Power device on\n• Wait for device to start up", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 
                                                 }
@@ -1890,8 +1891,9 @@ namespace Bluetooth_Control_Software
 
                                                 ProgressIndefiniteStop();
 
-                                                // errorStatus holds only the last attempt's result.
-                                                if (string.IsNullOrEmpty(errorStatus) == false || progressUpdateValue >= 100)
+                                                // errorStatus holds only the last attempt's result;
+                                                // all 20 attempts running out leaves the counter at 21.
+                                                if (string.IsNullOrEmpty(errorStatus) == false || progressUpdateValue > 20)
                                                 {
                                                     MessageBox.Show("Bluetooth configuration update incomplete.\nUnable to reconnect to device.\n\n• Power device off\n• Wait 2 seconds\n• Power device on\n• Wait for device to start up", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                                                     MainWindow_Disconnect_COMS();
