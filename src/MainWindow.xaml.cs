@@ -3980,8 +3980,8 @@ namespace Bluetooth_Control_Software
         }
 
         /// <summary>
-        /// Reuses one DispatcherTimer at a one-second interval. Every call adds another Tick
-        /// subscription, so it is balanced only by Helper_StopWindowRefresherTimer.
+        /// Reuses one DispatcherTimer at a one-second interval with one Tick subscription, however
+        /// often the window is opened.
         /// </summary>
         private void Helper_StartWindowRefresherTimer()
         {
@@ -3990,13 +3990,14 @@ namespace Bluetooth_Control_Software
                 timeticker = new DispatcherTimer();
             }
             timeticker.Interval = TimeSpan.FromSeconds(1);
-            // Each subscription adds one more call of the status refresh per tick.
+            // Removing first keeps a reopening from adding a second subscription.
+            timeticker.Tick -= Helper_WindowTimerTasks;
             timeticker.Tick += Helper_WindowTimerTasks;
             timeticker.Start();
         }
 
         /// <summary>
-        /// Removes one Tick subscription and stops the timer.
+        /// Removes the Tick subscription and stops the timer.
         /// </summary>
         private void Helper_StopWindowRefresherTimer()
         {
