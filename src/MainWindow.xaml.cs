@@ -2176,9 +2176,8 @@ namespace Bluetooth_Control_Software
         }
 
         /// <summary>
-        /// Subscribes every settings control to its handler. Apart from the Closing subscription,
-        /// each line has a matching removal in MainWindowRemoveEventHandlers, and MainWindowRedraw
-        /// always calls the two as a pair.
+        /// Subscribes every settings control to its handler. Each line has a matching removal in
+        /// MainWindowRemoveEventHandlers, and MainWindowRedraw always calls the two as a pair.
         /// </summary>
         private void MainWindowAddEventHandlers()
         {
@@ -2211,8 +2210,8 @@ namespace Bluetooth_Control_Software
             comboBox_serial_parity.SelectionChanged += new SelectionChangedEventHandler(ComboBox_serial_parity_SelectionChanged);
             comboBox_comport.SelectionChanged += new SelectionChangedEventHandler(ComboBox_comport_SelectionChanged);
 
-            // Closing is also wired in the XAML, and MainWindowRemoveEventHandlers does not remove
-            // this subscription.
+            // Closing is also wired in the XAML. MainWindowRemoveEventHandlers takes this second
+            // subscription off again, so redraws do not add more.
             this.Closing += new CancelEventHandler(MainWindow_Closing);
         }
 
@@ -2252,6 +2251,8 @@ namespace Bluetooth_Control_Software
             comboBox_serial_stopbits.SelectionChanged -= new SelectionChangedEventHandler(ComboBox_serial_stopbits_SelectionChanged);
             comboBox_serial_parity.SelectionChanged -= new SelectionChangedEventHandler(ComboBox_serial_parity_SelectionChanged);
             comboBox_comport.SelectionChanged -= new SelectionChangedEventHandler(ComboBox_comport_SelectionChanged);
+
+            this.Closing -= new CancelEventHandler(MainWindow_Closing);
         }
 
         /// <summary>
