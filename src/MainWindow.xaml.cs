@@ -734,6 +734,9 @@ namespace Bluetooth_Control_Software
                         return string.Empty;
                     else
                         ret = "Could not connect to device.\n\n• Check the COM port selection\n• Check cable connection to device\n• Check the device is switched on\n• Try switching device off & on";
+                    // Only a failed test gets here: a silent device leaves nothing to talk to, so
+                    // the port is not held open.
+                    CMD_ComPort.Close();
                 }
                 else
                 {
