@@ -3008,7 +3008,6 @@ namespace Bluetooth_Control_Software
                     {
                         PrintToDeveloperWindow(cmd);
                         PrintToDeveloperWindow(reply);
-                        PrintToDeveloperWindow(reply);
                     }
 
                     /* FORMAT */
