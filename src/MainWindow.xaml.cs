@@ -486,17 +486,17 @@ namespace Bluetooth_Control_Software
                 if (DeveloperSubWindow != null)
                     DeveloperSubWindow.Close();
 
-                foreach (AboutWindow reg in Application.Current.Windows.OfType<AboutWindow>())
-                    reg.Close();
+                foreach (AboutWindow about in Application.Current.Windows.OfType<AboutWindow>())
+                    about.Close();
 
-                foreach (SerialConnectionWindow reg2 in Application.Current.Windows.OfType<SerialConnectionWindow>())
-                    reg2.Close();
+                foreach (SerialConnectionWindow serialConnection in Application.Current.Windows.OfType<SerialConnectionWindow>())
+                    serialConnection.Close();
 
-                foreach (NameChangeWindow reg4 in Application.Current.Windows.OfType<NameChangeWindow>())
-                    reg4.Close();
+                foreach (NameChangeWindow nameChanger in Application.Current.Windows.OfType<NameChangeWindow>())
+                    nameChanger.Close();
 
-                foreach (ConnectionHelpWindow reg5 in Application.Current.Windows.OfType<ConnectionHelpWindow>())
-                    reg5.Close();
+                foreach (ConnectionHelpWindow connectionHelp in Application.Current.Windows.OfType<ConnectionHelpWindow>())
+                    connectionHelp.Close();
 
 
                 // The port is closed last, after the updater and the windows that might still use
