@@ -3577,32 +3577,32 @@ namespace Bluetooth_Control_Software
         /// </summary>
         private void TextBox_bluetoothName_TextChanged(object sender, RoutedEventArgs e)
         {
-            TextBox ipTextbox = sender as TextBox;
+            TextBox nameTextbox = sender as TextBox;
             // An empty name caused by this rejection is later refused by
             // MainWindow_WriteUIValueToRepository.
-            if(ipTextbox.Text.StartsWith("WPBT-") == true || ipTextbox.Text.StartsWith("TRUEBLU-") || ipTextbox.Text.StartsWith("PICOBLU-") || ipTextbox.Text.StartsWith("PICOBLUV2-"))
+            if(nameTextbox.Text.StartsWith("WPBT-") == true || nameTextbox.Text.StartsWith("TRUEBLU-") || nameTextbox.Text.StartsWith("PICOBLU-") || nameTextbox.Text.StartsWith("PICOBLUV2-"))
             {
                 MessageBox.Show("This name prefix is reserved for the system.\nPlease use another pre-fix.", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 // Changing Text inside TextChanged raises the event again; with the text now
                 // empty, the second pass takes the cleanup branch and finds nothing to remove.
-                ipTextbox.Text = "";
-                ActiveRepo.bluetooth_config.BT_NAME = ipTextbox.Text.ToString();
+                nameTextbox.Text = "";
+                ActiveRepo.bluetooth_config.BT_NAME = nameTextbox.Text.ToString();
             }
             else 
             {
                 /* remove invalid characters e.g. "UNKNOWN UNICODE" and replace with empty string */
-                int caretPostion = ipTextbox.SelectionStart;
+                int caretPostion = nameTextbox.SelectionStart;
                 // \p{C} covers control, format, private-use, surrogate and unassigned code points,
                 // so pasted invisible characters do not reach the device name.
-                ipTextbox.Text = System.Text.RegularExpressions.Regex.Replace(ipTextbox.Text, @"\p{C}+", string.Empty);
+                nameTextbox.Text = System.Text.RegularExpressions.Regex.Replace(nameTextbox.Text, @"\p{C}+", string.Empty);
                 // Commas are removed as well as quotes.
-                ipTextbox.Text = ipTextbox.Text.Replace(",", string.Empty);
-                ipTextbox.Text = ipTextbox.Text.Replace("\"", string.Empty);
+                nameTextbox.Text = nameTextbox.Text.Replace(",", string.Empty);
+                nameTextbox.Text = nameTextbox.Text.Replace("\"", string.Empty);
                 // The caret goes back to its old index so that typing in the middle of the name
                 // does not jump to the start after the text is replaced.
-                ipTextbox.SelectionStart = caretPostion;
+                nameTextbox.SelectionStart = caretPostion;
 
-                ActiveRepo.bluetooth_config.BT_NAME = ipTextbox.Text.ToString();
+                ActiveRepo.bluetooth_config.BT_NAME = nameTextbox.Text.ToString();
             }
         }
 
@@ -3625,8 +3625,8 @@ namespace Bluetooth_Control_Software
         /// </summary>
         private void TextBox_bluetoothPIN_ValueChanged(object sender, RoutedEventArgs e)
         {
-            TextBox ipTextbox = sender as TextBox;
-            string bluetoothPIN = ipTextbox.Text.ToString();
+            TextBox pinTextbox = sender as TextBox;
+            string bluetoothPIN = pinTextbox.Text.ToString();
             /* Remove non-number characters */
             int counter;
             int intValue = 0;
@@ -3646,7 +3646,7 @@ namespace Bluetooth_Control_Software
             // The repository receives the filtered PIN even when it is shorter than 4 digits; the
             // length rule is checked only when the configuration is saved or sent.
             ActiveRepo.bluetooth_config.PIN = bluetoothPIN.ToString();
-            ipTextbox.Text = bluetoothPIN.ToString();
+            pinTextbox.Text = bluetoothPIN.ToString();
         }
 
         private void HorizontalToggleSwitch_supportPhoneCalling_Clicked(object sender, RoutedEventArgs e)
