@@ -3591,7 +3591,7 @@ namespace Bluetooth_Control_Software
             else 
             {
                 /* remove invalid characters e.g. "UNKNOWN UNICODE" and replace with empty string */
-                int caretPostion = nameTextbox.SelectionStart;
+                int caretPosition = nameTextbox.SelectionStart;
                 // \p{C} covers control, format, private-use, surrogate and unassigned code points,
                 // so pasted invisible characters do not reach the device name.
                 nameTextbox.Text = System.Text.RegularExpressions.Regex.Replace(nameTextbox.Text, @"\p{C}+", string.Empty);
@@ -3600,7 +3600,7 @@ namespace Bluetooth_Control_Software
                 nameTextbox.Text = nameTextbox.Text.Replace("\"", string.Empty);
                 // The caret goes back to its old index so that typing in the middle of the name
                 // does not jump to the start after the text is replaced.
-                nameTextbox.SelectionStart = caretPostion;
+                nameTextbox.SelectionStart = caretPosition;
 
                 ActiveRepo.bluetooth_config.BT_NAME = nameTextbox.Text.ToString();
             }
@@ -3735,7 +3735,7 @@ namespace Bluetooth_Control_Software
         public bool Helper_WaitForXSeconds(int seconds, string caption)
         {
             bool oneSecondTimerEnded = false;
-            DateTime campareTime = DateTime.Now;
+            DateTime compareTime = DateTime.Now;
             DateTime currentTime = DateTime.Now;
             ProgressStart(caption);
             // counter is a double so the percentage division below is not integer division.
@@ -3746,15 +3746,15 @@ namespace Bluetooth_Control_Software
                 int percent = (int)(((counter + 1) / seconds) * 100);
                 ((MainWindow)System.Windows.Application.Current.MainWindow).ProgressUpdate(percent);
 
-                campareTime = DateTime.Now;
+                compareTime = DateTime.Now;
                 oneSecondTimerEnded = false;
                 // The UI is pumped about every 100 ms, so the progress window repaints during the
                 // wait.
                 while (oneSecondTimerEnded == false)
                 {
-                    if ((DateTime.Now - campareTime).Seconds >= 1)
+                    if ((DateTime.Now - compareTime).Seconds >= 1)
                     {
-                        campareTime = DateTime.Now;
+                        compareTime = DateTime.Now;
                         oneSecondTimerEnded = true;
                         Console.WriteLine("Wait one second elapsed..");
                     }
