@@ -952,7 +952,7 @@ namespace Bluetooth_Control_Software
             bool isSuccessFul = false;
             int progressUpdateValue = 0;
             int counter;
-            XMODEM_FullDotNET x;
+            XMODEM_FullDotNET xmodem;
 
             string x_buff = "";
             string errorStatus = "";
@@ -1017,7 +1017,7 @@ namespace Bluetooth_Control_Software
                                     // The transfer object is bound to the port opened just above.
                                     // The constructor arguments are the 1K variant, 26 and a
                                     // 4-second timeout.
-                                    x = new XMODEM_FullDotNET(CMD_ComPort, XMODEM_FullDotNET.Variants.XModem1K, 26, 4 /* 4 seconds for timeout */);
+                                    xmodem = new XMODEM_FullDotNET(CMD_ComPort, XMODEM_FullDotNET.Variants.XModem1K, 26, 4 /* 4 seconds for timeout */);
                                     CMD_ComPort.DiscardInBuffer();
                                     CMD_ComPort.DiscardOutBuffer();
                                     // The receive command depends on the device type. HS_Mixer
@@ -1054,21 +1054,21 @@ namespace Bluetooth_Control_Software
                                         {
                                             // Send(null) is called once before any data slices are
                                             // added.
-                                            x.Send(null);
+                                            xmodem.Send(null);
 
                                             // The file goes to the transfer object as the slices
                                             // Slice.Slices produces with size 1024, and the
                                             // progress bar advances after each slice.
                                             foreach (var slice in Slice.Slices(buffer, 1024))
                                             {
-                                                x.AddToOutboundPacket(slice);
+                                                xmodem.AddToOutboundPacket(slice);
                                                 // Integer percentage of bytes sent. Example: a
                                                 // PicoBlu file of 83968 bytes with 41984 bytes sent
                                                 // gives 4198400 / 83968 = 50.
-                                                progressUpdateValue = ((x.TotalUserDataBytesSent * 100) / buffer.Length);
+                                                progressUpdateValue = ((xmodem.TotalUserDataBytesSent * 100) / buffer.Length);
                                                 ProgressUpdate(progressUpdateValue);
                                             }
-                                            x.EndFile();
+                                            xmodem.EndFile();
 
                                             ProgressStop();
 
@@ -1077,7 +1077,7 @@ namespace Bluetooth_Control_Software
                                             // to be free of "ERROR" and every byte of the file to
                                             // have been counted as sent.
                                             x_buff = CMD_ComPort.ReadExisting();
-                                            if (x.TotalUserDataBytesSent == buffer.Length &&
+                                            if (xmodem.TotalUserDataBytesSent == buffer.Length &&
                                                 x_buff.Contains("ERROR") == false)
                                             {
                                                 // The progress value here is a random number from 30
@@ -1699,7 +1699,7 @@ namespace Bluetooth_Control_Software
             bool isSuccessFul = false;
             int progressUpdateValue = 0;
             int retry;
-            XMODEM_FullDotNET x;
+            XMODEM_FullDotNET xmodem;
             string x_buff = "";
             string errorStatus = "";
 
@@ -1768,7 +1768,7 @@ namespace Bluetooth_Control_Software
                                 // this progress bar does not follow the transfer.
                                 ProgressUpdate(new Random().Next(40, 70));
 
-                                x = new XMODEM_FullDotNET(CMD_ComPort, XMODEM_FullDotNET.Variants.XModem1K, 26, 4 /* 4 seconds for timeout */);
+                                xmodem = new XMODEM_FullDotNET(CMD_ComPort, XMODEM_FullDotNET.Variants.XModem1K, 26, 4 /* 4 seconds for timeout */);
                                 CMD_ComPort.DiscardInBuffer();
                                 CMD_ComPort.DiscardOutBuffer();
                                 // HS_Mixer and Unknown match no branch, so nothing is written and
@@ -1805,22 +1805,22 @@ namespace Bluetooth_Control_Software
                                     {
                                         // Same transfer sequence as the firmware update:
                                         // Send(null) first, then every slice, then EndFile.
-                                        x.Send(null);
+                                        xmodem.Send(null);
 
                                         foreach (var slice in Slice.Slices(buffer, 1024))
                                         {
-                                            x.AddToOutboundPacket(slice);
-                                            progressUpdateValue = ((x.TotalUserDataBytesSent * 100) / buffer.Length);
+                                            xmodem.AddToOutboundPacket(slice);
+                                            progressUpdateValue = ((xmodem.TotalUserDataBytesSent * 100) / buffer.Length);
                                         }
                                         ProgressUpdate(100);
-                                        x.EndFile();
+                                        xmodem.EndFile();
 
                                         ProgressStop();
 
                                         x_buff = CMD_ComPort.ReadExisting();
                                         // Success needs every byte counted as sent and no "ERROR"
                                         // in what the device printed afterwards.
-                                        if (x.TotalUserDataBytesSent == buffer.Length &&
+                                        if (xmodem.TotalUserDataBytesSent == buffer.Length &&
                                             x_buff.Contains("ERROR") == false)
                                         {
                                             // A 4-second wait with a progress bar;
@@ -3245,29 +3245,29 @@ namespace Bluetooth_Control_Software
         /// </summary>
         public string MainWindow_GetDeviceTypeString()
         {
-            string strn = "";
+            string deviceTypeString = "";
             switch (DEVICETYPE)
             {
                 case DeviceTypeEnum.PicoBlu:
-                    strn = "PICOBLUv2 Mixer Amplifier";
+                    deviceTypeString = "PICOBLUv2 Mixer Amplifier";
                     break;
                 case DeviceTypeEnum.BluetoothWallpanel:
-                    strn = "Bluetooth Wall Panel";
+                    deviceTypeString = "Bluetooth Wall Panel";
                     break;
                 case DeviceTypeEnum.BluetoothWallpanel_EU:
-                    strn = "Bluetooth Wall Panel EU";
+                    deviceTypeString = "Bluetooth Wall Panel EU";
                     break;
                 case DeviceTypeEnum.Trueblu:
-                    strn = "TRUEBLU";
+                    deviceTypeString = "TRUEBLU";
                     break;
                 case DeviceTypeEnum.HS_Mixer:
-                    strn = "Hurricane Series v2 Mixer Amplifier";
+                    deviceTypeString = "Hurricane Series v2 Mixer Amplifier";
                     break;
                 default:
                     break;
             }
 
-            return strn;
+            return deviceTypeString;
         }
 
 
