@@ -1503,7 +1503,7 @@ namespace Bluetooth_Control_Software
                     else if (configArray[counter].Contains("PIN="))
                     {
                         buff = configArray[counter].Substring(configArray[counter].IndexOf("=") + 1, configArray[counter].Length - (configArray[counter].IndexOf("=") + 1));     //Extract Value
-                        ActiveRepo.bluetooth_config.PIN = buff.ToString();
+                        ActiveRepo.bluetooth_config.PIN = buff;
                     }
                     else if (configArray[counter].Contains("PHONE_ENABLED="))
                     {
@@ -1534,7 +1534,7 @@ namespace Bluetooth_Control_Software
                     else if (configArray[counter].Contains("PAIRING_MODE="))
                     {
                         buff = configArray[counter].Substring(configArray[counter].IndexOf("=") + 1, configArray[counter].Length - (configArray[counter].IndexOf("=") + 1));     //Extract Value
-                        ActiveRepo.bluetooth_config.PAIRING_MODE = buff.ToString();
+                        ActiveRepo.bluetooth_config.PAIRING_MODE = buff;
                     }
                     else if (configArray[counter].Contains("STEREO_ENABLED="))
                     {
@@ -2145,7 +2145,7 @@ namespace Bluetooth_Control_Software
 
             /* Bluetooth Settings */
             /*=================================================*/
-            if ((bool)toggle_enableBluetooth.IsChecked)
+            if (toggle_enableBluetooth.IsChecked)
             {
                 groupBox_bluetoothSettings.IsEnabled = true;
 
@@ -2157,17 +2157,17 @@ namespace Bluetooth_Control_Software
 
             // The PIN fields and the pairing-history choices all follow Require PIN; with Require
             // PIN off the history radios are disabled too.
-            label_bluetoothPIN.IsEnabled = (bool)toggle_requirePIN.IsChecked;
-            label_bluetoothPIN_digits.IsEnabled = (bool)toggle_requirePIN.IsChecked;
-            textbox_bluetoothPIN.IsEnabled = (bool)toggle_requirePIN.IsChecked;
+            label_bluetoothPIN.IsEnabled = toggle_requirePIN.IsChecked;
+            label_bluetoothPIN_digits.IsEnabled = toggle_requirePIN.IsChecked;
+            textbox_bluetoothPIN.IsEnabled = toggle_requirePIN.IsChecked;
 
-            label_pairingHistory.IsEnabled = (bool)toggle_requirePIN.IsChecked;
-            radioButton_history_alwaysforget.IsEnabled = (bool)toggle_requirePIN.IsChecked;
-            radioButton_history_rememberdevices.IsEnabled = (bool)toggle_requirePIN.IsChecked;
-            textBlock_alwaysNeedsPIN.IsEnabled = (bool)toggle_requirePIN.IsChecked;
-            textBlock_rememberDevices.IsEnabled = (bool)toggle_requirePIN.IsChecked;
+            label_pairingHistory.IsEnabled = toggle_requirePIN.IsChecked;
+            radioButton_history_alwaysforget.IsEnabled = toggle_requirePIN.IsChecked;
+            radioButton_history_rememberdevices.IsEnabled = toggle_requirePIN.IsChecked;
+            textBlock_alwaysNeedsPIN.IsEnabled = toggle_requirePIN.IsChecked;
+            textBlock_rememberDevices.IsEnabled = toggle_requirePIN.IsChecked;
 
-            if (!(bool)toggle_pairingMode.IsChecked)
+            if (!toggle_pairingMode.IsChecked)
             {
                 // The timeout period can only be edited while the pairing-timeout toggle is on.
                 grid_TimeoutPeriodGroup.IsEnabled = false;
@@ -3586,7 +3586,7 @@ namespace Bluetooth_Control_Software
                 // Changing Text inside TextChanged raises the event again; with the text now
                 // empty, the second pass takes the cleanup branch and finds nothing to remove.
                 nameTextbox.Text = "";
-                ActiveRepo.bluetooth_config.BT_NAME = nameTextbox.Text.ToString();
+                ActiveRepo.bluetooth_config.BT_NAME = nameTextbox.Text;
             }
             else 
             {
@@ -3602,7 +3602,7 @@ namespace Bluetooth_Control_Software
                 // does not jump to the start after the text is replaced.
                 nameTextbox.SelectionStart = caretPosition;
 
-                ActiveRepo.bluetooth_config.BT_NAME = nameTextbox.Text.ToString();
+                ActiveRepo.bluetooth_config.BT_NAME = nameTextbox.Text;
             }
         }
 
@@ -3626,7 +3626,7 @@ namespace Bluetooth_Control_Software
         private void TextBox_bluetoothPIN_ValueChanged(object sender, RoutedEventArgs e)
         {
             TextBox pinTextbox = sender as TextBox;
-            string bluetoothPIN = pinTextbox.Text.ToString();
+            string bluetoothPIN = pinTextbox.Text;
             /* Remove non-number characters */
             int counter;
             int intValue = 0;
@@ -3645,8 +3645,8 @@ namespace Bluetooth_Control_Software
 
             // The repository receives the filtered PIN even when it is shorter than 4 digits; the
             // length rule is checked only when the configuration is saved or sent.
-            ActiveRepo.bluetooth_config.PIN = bluetoothPIN.ToString();
-            pinTextbox.Text = bluetoothPIN.ToString();
+            ActiveRepo.bluetooth_config.PIN = bluetoothPIN;
+            pinTextbox.Text = bluetoothPIN;
         }
 
         private void HorizontalToggleSwitch_supportPhoneCalling_Clicked(object sender, RoutedEventArgs e)
