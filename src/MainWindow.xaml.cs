@@ -2283,8 +2283,6 @@ namespace Bluetooth_Control_Software
         /// </summary>
         private void Button_Restore_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
-
             // The handle identifies which monitor the window is on, so a multi-monitor setup uses
             // the working area of the right screen.
             WindowInteropHelper wih = new WindowInteropHelper(Window.GetWindow(this));
@@ -2663,7 +2661,6 @@ namespace Bluetooth_Control_Software
                 Nullable<bool> result = dlg.ShowDialog();
                 if (result == true)
                 {
-                    string filename = dlg.SafeFileName;
                     // A false result has already shown its own message.
                     if (MainWindow_LoadConfigFile(dlg.FileName) == true)
                     {
@@ -3736,7 +3733,6 @@ namespace Bluetooth_Control_Software
         {
             bool oneSecondTimerEnded = false;
             DateTime compareTime = DateTime.Now;
-            DateTime currentTime = DateTime.Now;
             ProgressStart(caption);
             // counter is a double so the percentage division below is not integer division.
             for(double counter = 0; counter < seconds; counter++)
