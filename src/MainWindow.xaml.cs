@@ -3851,7 +3851,7 @@ namespace Bluetooth_Control_Software
             Splash.Show();
             // Shutting down the dispatcher ends Dispatcher.Run below, which lets the splash thread
             // finish.
-            Splash.Closed += ((sender2, e2) => Splash.Dispatcher.InvokeShutdown());
+            Splash.Closed += ((sender, e) => Splash.Dispatcher.InvokeShutdown());
             // Blocks the splash thread until InvokeShutdown is called from the Closed handler.
             System.Windows.Threading.Dispatcher.Run();
         }
